@@ -1,0 +1,45 @@
+using System;
+using System.Management;
+
+namespace Uninstall
+{
+    public class Tools
+    {
+        /// <summary>
+        /// Wraps Arguments in c only when it contains a space, e.g. ("a b", "\"") gives "\"a b\""
+        /// while "ab" stays unchanged.
+        /// </summary>
+        public static string CheckComArguments(string Arguments, string c)
+        {
+            string strServerName = string.Empty;
+            if (Arguments.IndexOf(" ") > -1)
+            {
+                strServerName = c + Arguments + c;
+            }
+            else
+            {
+                strServerName = Arguments;
+            }
+            return strServerName;
+        }
+        /// <summary>
+        /// Queries WMI for processor address width; with several processors the last one wins, and
+        /// with none the result is null.
+        /// </summary>
+        public static string GetSystemAddressWidth()
+        {
+            ConnectionOptions connection = new ConnectionOptions();
+            ManagementScope scope = new ManagementScope("\\\\localhost", connection);
+            ObjectQuery query = new ObjectQuery("select AddressWidth from Win32_Processor");
+            ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
+            ManagementObjectCollection managementObjList = searcher.Get();
+            string returnvalue = null;
+            foreach (ManagementObject managementObj in managementObjList)
+            {
+                Object o = managementObj["AddressWidth"];
+                returnvalue = o.ToString();
+            }
+            return returnvalue;
+        }
+    }
+}
