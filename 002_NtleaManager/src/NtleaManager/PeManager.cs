@@ -279,17 +279,10 @@ namespace NtleaManager
         /// <returns></returns>
         string GetAssemblyPath()
         {
-            string nm = System.Reflection.Assembly.GetExecutingAssembly().CodeBase;
-            nm = nm.Substring(8, nm.Length - 8);
-            string[] pm = nm.Split('/');
-            string f = "";
-            // Joins every segment except the file name with backslashes, so the result ends with
-            // "\".
-            for (int i = 0; i < pm.Length - 1; i++)
-            {
-                f += pm[i] + "\\";
-            }
-            return f;
+            // LocalPath reads file:///C:/dir/, file://server/share/dir/ and file:///dir/ alike; the
+            // folder is returned with a separator at its end.
+            string nm = new Uri(System.Reflection.Assembly.GetExecutingAssembly().CodeBase).LocalPath;
+            return Path.GetDirectoryName(nm) + Path.DirectorySeparatorChar;
 
 
         }
