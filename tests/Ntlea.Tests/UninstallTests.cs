@@ -1,0 +1,102 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace Ntlea.Tests
+{
+    /// <summary>
+    /// Starts Uninstall.exe through its entry point, with a Windows folder of the test's own and
+    /// the stand-ins of stubs/ (copied beside this assembly) on PATH; needs a display (xvfb-run).
+    /// </summary>
+    public class UninstallTests
+    {
+        static readonly string[] Guids = { "{fa5bb77b-9484-4e75-1da1-40108fd2cfb9}", "{e7e8d8be-d142-4593-88b4-01effbc6328f}", "{86892f8c-5a44-4dba-ba19-128ece34a051}" };
+        static readonly string Here = AppDomain.CurrentDomain.BaseDirectory;
+        readonly string windir = PeManagerRunTests.TempPath();
+        readonly string log = PeManagerRunTests.TempPath();
+        string boxText;
+
+        string[] InstalledFiles()
+        {
+            return Guids.Select(g => Path.Combine(windir, "AppPatch", "Custom", g + ".sdb"))
+                .Concat(new[] { Path.Combine(windir, "AppPatch", "ntleam1.dll") }).ToArray();
+        }
+
+        void RunUninstall(DialogResult answer)
+        {
+            Directory.CreateDirectory(Path.Combine(windir, "AppPatch", "Custom"));
+            foreach (string file in InstalledFiles())
+            {
+                File.WriteAllText(file, "");
+            }
+            File.Copy(Path.Combine(Here, "explorer.exe"), Path.Combine(windir, "explorer.exe"));
+            Environment.SetEnvironmentVariable("WINDIR", windir);
+            Environment.SetEnvironmentVariable("STUB_LOG", log);
+            Environment.SetEnvironmentVariable("PATH", Here + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200 };
+            timer.Tick += delegate
+            {
+                foreach (Form box in Application.OpenForms.Cast<Form>().ToArray())
+                {
+                    timer.Stop();
+                    // Mono's message box keeps its text in this field.
+                    boxText = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+                    box.DialogResult = answer;
+                }
+            };
+            timer.Start();
+            Assembly.Load("Uninstall").EntryPoint.Invoke(null, null);
+        }
+
+        [Fact]
+        public void YesRemovesThePatchesAndRestartsTheShell()
+        {
+            RunUninstall(DialogResult.Yes);
+
+            Assert.All(InstalledFiles(), file => Assert.False(File.Exists(file), file));
+            // explorer.exe is not waited for.
+            string[] lines = PeManagerRunTests.WaitForLines(log);
+            for (int i = 0; i < 50 && lines.Length < 5; i++)
+            {
+                Thread.Sleep(100);
+                lines = File.ReadAllLines(log);
+            }
+            Assert.Equal(Guids.Select(g => "sdbinst.exe\t-q\t-g\t" + g)
+                .Concat(new[] { "RegAsm.com\t/unregister\tNTLEA_Menu.dll\t/CodeBase", "explorer.exe\t" + Here }), lines);
+        }
+
+        [Fact]
+        public void NoRemovesNothing()
+        {
+            RunUninstall(DialogResult.No);
+
+            Assert.All(InstalledFiles(), file => Assert.True(File.Exists(file), file));
+            Thread.Sleep(500);
+            Assert.False(File.Exists(log));
+        }
+
+        [Fact]
+        public void LanguageFileSetsTheWarning()
+        {
+            string language = Path.Combine(Here, "Language");
+            Directory.CreateDirectory(language);
+            File.WriteAllText(Path.Combine(language, "en-us.xml"),
+                "<LanguageInfo><Language><Lang_Info_UninstallNeedReloadDesktop>Remove it all?</Lang_Info_UninstallNeedReloadDesktop></Language></LanguageInfo>");
+            try
+            {
+                RunUninstall(DialogResult.No);
+            }
+            finally
+            {
+                Directory.Delete(language, true);
+            }
+
+            Assert.Equal("Remove it all?", boxText);
+        }
+    }
+}
