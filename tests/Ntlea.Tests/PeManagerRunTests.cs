@@ -27,17 +27,18 @@ namespace Ntlea.Tests
         }
 
         /// <summary>
-        /// The lines that a started program has written to the file, waiting up to ten seconds
-        /// for the first.
+        /// The lines that started programs have written to the file, waiting up to ten seconds
+        /// for the given count.
         /// </summary>
-        public static string[] WaitForLines(string path)
+        public static string[] WaitForLines(string path, int count = 1)
         {
-            for (int i = 0; i < 100 && !File.Exists(path); i++)
+            string[] lines = new string[0];
+            for (int i = 0; i < 100 && lines.Length < count; i++)
             {
                 Thread.Sleep(100);
+                lines = File.Exists(path) ? File.ReadAllLines(path) : lines;
             }
-            Thread.Sleep(200);
-            return File.ReadAllLines(path);
+            return lines;
         }
 
         [Fact]

@@ -36,7 +36,11 @@ namespace Ntlea.Tests
             File.Copy(Path.Combine(Here, "explorer.exe"), Path.Combine(windir, "explorer.exe"));
             Environment.SetEnvironmentVariable("WINDIR", windir);
             Environment.SetEnvironmentVariable("STUB_LOG", log);
-            Environment.SetEnvironmentVariable("PATH", Here + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+            string path = Environment.GetEnvironmentVariable("PATH");
+            if (!path.StartsWith(Here + Path.PathSeparator))
+            {
+                Environment.SetEnvironmentVariable("PATH", Here + Path.PathSeparator + path);
+            }
 
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200 };
             timer.Tick += delegate
@@ -60,14 +64,9 @@ namespace Ntlea.Tests
 
             Assert.All(InstalledFiles(), file => Assert.False(File.Exists(file), file));
             // explorer.exe is not waited for.
-            string[] lines = PeManagerRunTests.WaitForLines(log);
-            for (int i = 0; i < 50 && lines.Length < 5; i++)
-            {
-                Thread.Sleep(100);
-                lines = File.ReadAllLines(log);
-            }
             Assert.Equal(Guids.Select(g => "sdbinst.exe\t-q\t-g\t" + g)
-                .Concat(new[] { "RegAsm.com\t/unregister\tNTLEA_Menu.dll\t/CodeBase", "explorer.exe\t" + Here }), lines);
+                .Concat(new[] { "RegAsm.com\t/unregister\tNTLEA_Menu.dll\t/CodeBase", "explorer.exe\t" + Here }),
+                PeManagerRunTests.WaitForLines(log, 5));
         }
 
         [Fact]
