@@ -60,7 +60,19 @@ namespace Ntlea.Tests
         [Fact]
         public void YesRemovesThePatchesAndRestartsTheShell()
         {
-            RunUninstall(DialogResult.Yes);
+            // Started from another folder, as the system's removal panel does; the menu library
+            // lies beside the program.
+            File.WriteAllText(Path.Combine(Here, "NTLEA_Menu.dll"), "");
+            string started = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Directory.CreateDirectory(windir).FullName;
+            try
+            {
+                RunUninstall(DialogResult.Yes);
+            }
+            finally
+            {
+                Environment.CurrentDirectory = started;
+            }
 
             Assert.All(InstalledFiles(), file => Assert.False(File.Exists(file), file));
             // explorer.exe is not waited for.

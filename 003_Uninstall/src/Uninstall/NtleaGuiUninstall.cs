@@ -8,8 +8,8 @@ using System.Windows.Forms;
 namespace Uninstall
 {
     /// <summary>
-    /// Runs the whole removal in one pass; every step except the component unregistration and the
-    /// shell restart swallows its own errors.
+    /// Runs the whole removal in one pass; every step except the shell restart swallows its own
+    /// errors.
     /// </summary>
     class NtleaGuiUninstall
     {
@@ -94,16 +94,22 @@ namespace Uninstall
                 }
                 catch (Exception ex) { }
 
-                // Runs with the working directory, so it relies on RegAsm.com and NTLEA_Menu.dll
-                // being found relative to it; a failed start here is not caught.
-                ProcessStartInfo startInfo2 = new ProcessStartInfo("RegAsm.com", " /unregister NTLEA_Menu.dll /CodeBase");
-                startInfo2.UseShellExecute = false;
-                startInfo2.WindowStyle = ProcessWindowStyle.Hidden;
-                startInfo2.RedirectStandardInput = false;
-                startInfo2.RedirectStandardOutput = true;
-                startInfo2.CreateNoWindow = true;
-                Process p2 = Process.Start(startInfo2);
-                if (p2 != null) p2.WaitForExit(10000);
+                // Runs in this program's folder, where RegAsm.com is written and NTLEA_Menu.dll
+                // lies, whatever folder the removal was started from; a failed start, as when
+                // RegAsm.com could not be written, leaves the shell restart below to run.
+                try
+                {
+                    ProcessStartInfo startInfo2 = new ProcessStartInfo("RegAsm.com", " /unregister NTLEA_Menu.dll /CodeBase");
+                    startInfo2.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
+                    startInfo2.UseShellExecute = false;
+                    startInfo2.WindowStyle = ProcessWindowStyle.Hidden;
+                    startInfo2.RedirectStandardInput = false;
+                    startInfo2.RedirectStandardOutput = true;
+                    startInfo2.CreateNoWindow = true;
+                    Process p2 = Process.Start(startInfo2);
+                    if (p2 != null) p2.WaitForExit(10000);
+                }
+                catch (Exception ex) { }
 
                 // Explorer holds the menu component loaded, so every instance is killed before it
                 // is started again.
