@@ -2,7 +2,8 @@
  * Stand-in for the few kernel32 calls that NtleaManager and Uninstall make, for running them
  * under Mono off Windows (built into libkernel32.so, which Mono's DllImport("kernel32") finds):
  *   GetWindowsDirectory                  - the WINDIR environment variable;
- *   LoadLibrary / FreeLibrary            - read a PE file into memory (nothing is run);
+ *   LoadLibrary / LoadLibraryEx / FreeLibrary - read a PE file into memory (nothing is run, so
+ *                                        LoadLibraryEx's flags change nothing);
  *   EnumResourceTypes / Names / Languages - walk that file's resource directory and call back.
  * A type or a name is an integer id passed as the pointer value, or else a pointer to its
  * UTF-16 name, as on Windows.
@@ -97,6 +98,11 @@ void *LoadLibrary(const char *path)
     fclose(file);
     m->resources = find_resources(m);
     return m;
+}
+
+void *LoadLibraryEx(const char *path, void *file, unsigned int flags)
+{
+    return LoadLibrary(path);
 }
 
 int FreeLibrary(void *module)

@@ -25,7 +25,7 @@ namespace NtleaManager
             {
                 if (File.Exists(PePath + ".ntconfig"))
                 {
-                    using (FileStream fs = new FileStream(PePath + ".ntconfig", FileMode.Open))
+                    using (FileStream fs = new FileStream(PePath + ".ntconfig", FileMode.Open, FileAccess.Read))
                     {
                         XmlSerializer xs = new XmlSerializer(typeof(PeConfig));
                         Config = (PeConfig)(xs.Deserialize(fs));
@@ -347,9 +347,10 @@ namespace NtleaManager
         {
             if (File.Exists(PePath))
             {
-                // Loads the target into this process to read its resources; the handle is freed on
-                // both return paths.
-                IntPtr hModule = Win32Api.LoadLibrary(PePath);
+                // Maps the target as a data file and image resource only (LOAD_LIBRARY_AS_DATAFILE |
+                // LOAD_LIBRARY_AS_IMAGE_RESOURCE), so none of its code or its libraries' code runs and
+                // a program of the other bitness loads too; the handle is freed on both return paths.
+                IntPtr hModule = Win32Api.LoadLibraryEx(PePath, IntPtr.Zero, 0x22);
                 if (hModule != IntPtr.Zero)
                 {
                     TypeProcList.Clear();

@@ -39,14 +39,17 @@ namespace NtleaManager
             ConnectionOptions co = new ConnectionOptions();
             ManagementScope ms = new ManagementScope("\\\\localhost", co);
             ObjectQuery oq = new ObjectQuery("select AddressWidth from Win32_Processor");
-            ManagementObjectSearcher mos = new ManagementObjectSearcher(ms, oq);
-            ManagementObjectCollection moc = mos.Get();
             string address = null;
-            // With several processors the last one's value wins; null if the query returns
-            // nothing.
-            foreach (ManagementObject mo in moc)
+            using (ManagementObjectSearcher mos = new ManagementObjectSearcher(ms, oq))
+            using (ManagementObjectCollection moc = mos.Get())
             {
-                address = mo["AddressWidth"].ToString();
+                // With several processors the last one's value wins; null if the query returns
+                // nothing.
+                foreach (ManagementObject mo in moc)
+                {
+                    address = mo["AddressWidth"].ToString();
+                    mo.Dispose();
+                }
             }
 
             return address;
@@ -66,6 +69,12 @@ namespace NtleaManager
         /// <returns></returns>
         [DllImport("kernel32")]
         public static extern IntPtr LoadLibrary(string lpLibFileName);
+
+        /// <summary>
+        /// Load a file as the dwFlags say, e.g. as a data file only
+        /// </summary>
+        [DllImport("kernel32", SetLastError = true)]
+        public static extern IntPtr LoadLibraryEx(string lpLibFileName, IntPtr hFile, uint dwFlags);
 
         /// <summary>
         /// Free Loaded DLL
@@ -135,35 +144,39 @@ namespace NtleaManager
         {
             // Follows HKCR\<ext> default value to <type>\shell, then the default verb (or "open")
             // to its command string; returns empty if any key is missing, since the null access
-            // throws and is caught.
+            // throws and is caught. The keys opened on the way are closed in every case.
             string RetCommend = string.Empty;
+            RegistryKey FileType = null, FileInfo = null, FileCommend = null;
             try
             {                
                 RegistryKey CR = Registry.ClassesRoot;
-                RegistryKey FileType = CR.OpenSubKey(Extension, false);
+                FileType = CR.OpenSubKey(Extension, false);
                 string TypeInfoReg = (string)FileType.GetValue(string.Empty);
                 if (TypeInfoReg!=null && TypeInfoReg!=string.Empty)
                 {
-                    RegistryKey FileInfo = CR.OpenSubKey(TypeInfoReg + "\\shell", false);
+                    FileInfo = CR.OpenSubKey(TypeInfoReg + "\\shell", false);
                     string FileInfoDefault = (string)FileInfo.GetValue(string.Empty);
                     if (FileInfoDefault == null || FileInfoDefault == string.Empty)
                     {
                         FileInfoDefault = "open";
                     }
-                    RegistryKey FileCommend = FileInfo.OpenSubKey(FileInfoDefault + "\\command", false);
+                    FileCommend = FileInfo.OpenSubKey(FileInfoDefault + "\\command", false);
                     string CommendValue = (string)FileCommend.GetValue(string.Empty);
                     if (CommendValue != null && CommendValue != string.Empty)
                     {
                         RetCommend = CommendValue;
                     }
-                    FileCommend.Close();
-                    FileInfo.Close();
                 }
-                FileType.Close();
                 CR.Close();
             }
             catch
             {
+            }
+            finally
+            {
+                if (FileCommend != null) FileCommend.Close();
+                if (FileInfo != null) FileInfo.Close();
+                if (FileType != null) FileType.Close();
             }
             return RetCommend;
         }

@@ -31,13 +31,16 @@ namespace Uninstall
             ConnectionOptions connection = new ConnectionOptions();
             ManagementScope scope = new ManagementScope("\\\\localhost", connection);
             ObjectQuery query = new ObjectQuery("select AddressWidth from Win32_Processor");
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
-            ManagementObjectCollection managementObjList = searcher.Get();
             string returnvalue = null;
-            foreach (ManagementObject managementObj in managementObjList)
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query))
+            using (ManagementObjectCollection managementObjList = searcher.Get())
             {
-                Object o = managementObj["AddressWidth"];
-                returnvalue = o.ToString();
+                foreach (ManagementObject managementObj in managementObjList)
+                {
+                    Object o = managementObj["AddressWidth"];
+                    returnvalue = o.ToString();
+                    managementObj.Dispose();
+                }
             }
             return returnvalue;
         }
