@@ -97,11 +97,12 @@ namespace NtleaGUI
             this.SettingGuiLanguage();
         }
 
-        public Window_FileConfig(NtleaManager.PeConfig AppInfo, int WinType)
+        public Window_FileConfig(string AppPath, NtleaManager.PeConfig AppInfo, int WinType)
         {
             this.InitializeComponent();
             this.configFile = new IniFile(AppDomain.CurrentDomain.BaseDirectory + @"\config.ini");
-            this._AppManager.Config = AppInfo;
+            this._AppPath = AppPath;
+            this._AppManager = new NtleaManager.PeManager(this._AppPath, string.Empty, AppInfo);
             this._WinType = WinType;
             this.SettingGuiLanguage();
         }
@@ -140,7 +141,9 @@ namespace NtleaGUI
                 {
                     this._AppManager.Config.Mode = 2;
                 }
-                if (LockFontName.IsChecked.Value)
+                // With no font selected, as when the default font is not installed, no font is
+                // locked.
+                if (LockFontName.IsChecked.Value && this.FontNameComboBox.SelectedIndex > -1)
                 {
                     this._AppManager.Config.FontName = (string)this.FontNameComboBox.Items[this.FontNameComboBox.SelectedIndex];
                 }
@@ -293,9 +296,11 @@ namespace NtleaGUI
             {
                 try
                 {
-                    Icon icon = System.Drawing.Icon.ExtractAssociatedIcon(this._AppPath);
-                    Bitmap bitmap = icon.ToBitmap();
-                    this._icon.Source = BitmapTools.BitmapToBitmapSource(bitmap);
+                    using (Icon icon = System.Drawing.Icon.ExtractAssociatedIcon(this._AppPath))
+                    using (Bitmap bitmap = icon.ToBitmap())
+                    {
+                        this._icon.Source = BitmapTools.BitmapToBitmapSource(bitmap);
+                    }
                 }
                 catch
                 { }
@@ -532,9 +537,14 @@ namespace NtleaGUI
                     this.LangComboBox.Items.Add(CultureInfoList[k].DisplayName);
                     if (CultureInfoList[k].LCID == lCID)
                     {
-                        // Setting SelectedIndex here raises SelectionChanged, which can override
-                        // the stored time zone set above with the language's default zone.
+                        // Setting SelectedIndex here raises SelectionChanged, which moves the time
+                        // zone to the language's default zone; a stored zone found above is kept.
+                        int zone = this.TimeZoneComboBox.SelectedIndex;
                         this.LangComboBox.SelectedIndex = k;
+                        if (this._AppManager.Config.TimeZoneId != string.Empty && zone > -1)
+                        {
+                            this.TimeZoneComboBox.SelectedIndex = zone;
+                        }
                     }
                 }
             }
