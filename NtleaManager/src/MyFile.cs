@@ -17,18 +17,18 @@ public class MyFile
         // trimmed to the bytes actually read.
         int readLength = file.Read(fileBytes, 0, length);
 
-        byte[] returnString;
+        byte[] returnBytes;
         if (readLength < length)
         {
-            returnString = new byte[readLength];
-            Array.Copy(fileBytes, returnString, readLength);
+            returnBytes = new byte[readLength];
+            Array.Copy(fileBytes, returnBytes, readLength);
         }
         else
         {
-            returnString = fileBytes;
+            returnBytes = fileBytes;
         }
 
-        return returnString;
+        return returnBytes;
     }
 
 

@@ -354,16 +354,16 @@ namespace NtleaManager
                 if (hModule != IntPtr.Zero)
                 {
                     TypeProcList.Clear();
-                    Win32Api.EnumResourceTypes(hModule, this.EnumResTypeProcFunc, (IntPtr)0);
+                    Win32Api.EnumResourceTypes(hModule, this.EnumResTypeProcFunc, IntPtr.Zero);
                     foreach (IntPtr nValue in this.TypeProcList)
                     {
                         NameProcList.Clear();
-                        Win32Api.EnumResourceNames(hModule, nValue, this.EnumResNameProcFunc, (IntPtr)0);
+                        Win32Api.EnumResourceNames(hModule, nValue, this.EnumResNameProcFunc, IntPtr.Zero);
                         foreach (IntPtr NameValue in NameProcList)
                         {
                             // The language callback stops at the first nonzero language and stores
                             // it in ResLCID, which ends the whole search.
-                            Win32Api.EnumResourceLanguages(hModule, nValue, NameValue, this.EnumResLangDelegateFunc, (IntPtr)0);
+                            Win32Api.EnumResourceLanguages(hModule, nValue, NameValue, this.EnumResLangDelegateFunc, IntPtr.Zero);
                             if (ResLCID > 0)
                             {
                                 Win32Api.FreeLibrary(hModule);
@@ -394,7 +394,7 @@ namespace NtleaManager
         {
             if (wIDLanguage > 0)
             {
-                ResLCID = (int)wIDLanguage;
+                ResLCID = wIDLanguage;
                 // Returning false stops EnumResourceLanguages after the first nonzero language ID.
                 return false;
             }

@@ -145,8 +145,8 @@ namespace NtleaManager
             // Follows HKCR\<ext> default value to <type>\shell, then the default verb (or "open")
             // to its command string; returns empty if any key is missing, since the null access
             // throws and is caught. The keys opened on the way are closed in every case.
-            string RetCommend = string.Empty;
-            RegistryKey FileType = null, FileInfo = null, FileCommend = null;
+            string RetCommand = string.Empty;
+            RegistryKey FileType = null, ShellKey = null, FileCommand = null;
             try
             {                
                 RegistryKey CR = Registry.ClassesRoot;
@@ -154,17 +154,17 @@ namespace NtleaManager
                 string TypeInfoReg = (string)FileType.GetValue(string.Empty);
                 if (TypeInfoReg!=null && TypeInfoReg!=string.Empty)
                 {
-                    FileInfo = CR.OpenSubKey(TypeInfoReg + "\\shell", false);
-                    string FileInfoDefault = (string)FileInfo.GetValue(string.Empty);
-                    if (FileInfoDefault == null || FileInfoDefault == string.Empty)
+                    ShellKey = CR.OpenSubKey(TypeInfoReg + "\\shell", false);
+                    string DefaultVerb = (string)ShellKey.GetValue(string.Empty);
+                    if (DefaultVerb == null || DefaultVerb == string.Empty)
                     {
-                        FileInfoDefault = "open";
+                        DefaultVerb = "open";
                     }
-                    FileCommend = FileInfo.OpenSubKey(FileInfoDefault + "\\command", false);
-                    string CommendValue = (string)FileCommend.GetValue(string.Empty);
-                    if (CommendValue != null && CommendValue != string.Empty)
+                    FileCommand = ShellKey.OpenSubKey(DefaultVerb + "\\command", false);
+                    string CommandValue = (string)FileCommand.GetValue(string.Empty);
+                    if (CommandValue != null && CommandValue != string.Empty)
                     {
-                        RetCommend = CommendValue;
+                        RetCommand = CommandValue;
                     }
                 }
                 CR.Close();
@@ -174,11 +174,11 @@ namespace NtleaManager
             }
             finally
             {
-                if (FileCommend != null) FileCommend.Close();
-                if (FileInfo != null) FileInfo.Close();
+                if (FileCommand != null) FileCommand.Close();
+                if (ShellKey != null) ShellKey.Close();
                 if (FileType != null) FileType.Close();
             }
-            return RetCommend;
+            return RetCommand;
         }
     }
 }
