@@ -12,12 +12,12 @@ public class MyFile
     public static byte[] ReadByte(Stream file, int length)
     {
         byte[] readBuffer = new byte[length];
-        int offset = file.Read(readBuffer, 0, length);
+        int readLength = file.Read(readBuffer, 0, length);
         byte[] buffer;
-        if (offset < length)
+        if (readLength < length)
         {
-            buffer = new byte[offset];
-            Array.Copy(readBuffer, buffer, offset);
+            buffer = new byte[readLength];
+            Array.Copy(readBuffer, buffer, readLength);
         }
         else
         {
@@ -30,14 +30,14 @@ public class MyFile
         // BitConverter throws if fewer than four bytes were read, and uses the machine's byte
         // order.
         byte[] readBuff = ReadByte(file, 4);
-        int count = BitConverter.ToInt32(readBuff, 0);
-        return count;
+        int retInt = BitConverter.ToInt32(readBuff, 0);
+        return retInt;
     }
     public static uint ReadUInt32(Stream file)
     {
         byte[] readBuff = ReadByte(file, 4);
-        uint count = BitConverter.ToUInt32(readBuff, 0);
-        return count;
+        uint retUInt = BitConverter.ToUInt32(readBuff, 0);
+        return retUInt;
     }
     /// <summary>
     /// Creates the target folder if needed and overwrites any existing file; returns false instead
@@ -73,13 +73,13 @@ public class MyFile
             // name makes stream null and the method returns false.
             Stream stream = dllAssembly.GetManifestResourceStream(inpath);
             // Create a byte array of file stream length
-            byte[] ImageData = new byte[stream.Length];
+            byte[] RawData = new byte[stream.Length];
             //Read block of bytes from stream into the byte array
-            stream.Read(ImageData, 0, System.Convert.ToInt32(stream.Length));
+            stream.Read(RawData, 0, RawData.Length);
             //Close the File Stream
             stream.Close();
             stream.Dispose();
-            return WriteToFile(outpath, ImageData);
+            return WriteToFile(outpath, RawData);
         }
         catch { return false; }
     }

@@ -72,23 +72,23 @@ namespace Uninstall
 
                 try
                 {
-                    string bitis = string.Empty;
+                    string regAsmName = string.Empty;
                     // WMI reports "64" or "32"; anything else, including null, selects the 32-bit
                     // tool.
                     if (Tools.GetSystemAddressWidth() == "64")
                     {
-                        bitis = "RegAsm64.com";
+                        regAsmName = "RegAsm64.com";
                     }
                     else
                     {
-                        bitis = "RegAsm.com";
+                        regAsmName = "RegAsm.com";
                     }
                     // Both variants are written under the same name, so the unregister step below
                     // needs no bitness check.
-                    using (Stream stream = dllAssembly.GetManifestResourceStream("NtleaGUI.FileRes." + bitis))
+                    using (Stream stream = dllAssembly.GetManifestResourceStream("NtleaGUI.FileRes." + regAsmName))
                     {
-                        byte[] TEA_Md5Dll_Data = MyFile.ReadByte(stream, (int)stream.Length);
-                        MyFile.WriteToFile(AppDomain.CurrentDomain.BaseDirectory + "\\RegAsm.com", TEA_Md5Dll_Data);
+                        byte[] regAsmData = MyFile.ReadByte(stream, (int)stream.Length);
+                        MyFile.WriteToFile(AppDomain.CurrentDomain.BaseDirectory + "\\RegAsm.com", regAsmData);
                         stream.Close();
                     }
                 }

@@ -31,8 +31,8 @@ namespace Uninstall
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             LoadLangSetting();
-            NtleaGuiUninstall frmAlert = new NtleaGuiUninstall();
-            frmAlert.NowUninstall();
+            NtleaGuiUninstall uninstaller = new NtleaGuiUninstall();
+            uninstaller.NowUninstall();
         }
         #endregion
 
@@ -58,14 +58,14 @@ namespace Uninstall
                 System.Xml.XmlNodeList nodeList = root.SelectNodes("Language");
                 foreach (System.Xml.XmlNode node in nodeList)
                 {
-                    foreach (System.Xml.XmlNode xxx in node.ChildNodes)
+                    foreach (System.Xml.XmlNode childNode in node.ChildNodes)
                     {
-                        switch (xxx.Name)
+                        switch (childNode.Name)
                         {
                             // Unknown child elements are ignored, so extra keys in a language file
                             // do no harm.
                             case "Lang_Info_UninstallNeedReloadDesktop":
-                                Lang_Info_UninstallNeedReloadDesktop = xxx.InnerText;
+                                Lang_Info_UninstallNeedReloadDesktop = childNode.InnerText;
                                 break;
                             default:
                                 break;

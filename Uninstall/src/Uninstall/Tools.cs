@@ -11,16 +11,16 @@ namespace Uninstall
         /// </summary>
         public static string CheckComArguments(string Arguments, string c)
         {
-            string strServerName = string.Empty;
+            string result = string.Empty;
             if (Arguments.IndexOf(" ") > -1)
             {
-                strServerName = c + Arguments + c;
+                result = c + Arguments + c;
             }
             else
             {
-                strServerName = Arguments;
+                result = Arguments;
             }
-            return strServerName;
+            return result;
         }
         /// <summary>
         /// Queries WMI for processor address width; with several processors the last one wins, and
@@ -37,8 +37,7 @@ namespace Uninstall
             {
                 foreach (ManagementObject managementObj in managementObjList)
                 {
-                    Object o = managementObj["AddressWidth"];
-                    returnvalue = o.ToString();
+                    returnvalue = managementObj["AddressWidth"].ToString();
                     managementObj.Dispose();
                 }
             }
