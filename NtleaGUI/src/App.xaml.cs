@@ -90,7 +90,7 @@ namespace NtleaGUI
             // Language text must be loaded first so every window and message below uses it.
             LoadLangSetting();
             //获取命令行
-            string[] args = (string[])e.Args;
+            string[] args = e.Args;
             //运行模式
             //如果参数个数大于等于2，则为命令行模式
             if (args.Length >= 2)
@@ -285,21 +285,21 @@ namespace NtleaGUI
                                 // length becomes 16 and the path is C:\App\app.exe. For
                                 // "notepad.exe %1" the space is at 11 and the trimmed path is
                                 // notepad.exe.
-                                int execFilePscLength = openCmd.IndexOf(markString, 1);
-                                if (execFilePscLength < 0)
+                                int execFilePathLength = openCmd.IndexOf(markString, 1);
+                                if (execFilePathLength < 0)
                                 {
                                     // With no closing mark, the whole command is the executable
                                     // and execArg stays empty.
-                                    execFilePscLength = openCmd.Length;
+                                    execFilePathLength = openCmd.Length;
                                 }
                                 else
                                 {
-                                    execFilePscLength++;
+                                    execFilePathLength++;
                                 }
 
-                                string execFilePath = openCmd.Substring(0, execFilePscLength).Trim();
+                                string execFilePath = openCmd.Substring(0, execFilePathLength).Trim();
                                 execFilePath = execFilePath.Replace("\"", "");
-                                string execArg = openCmd.Substring(execFilePscLength);
+                                string execArg = openCmd.Substring(execFilePathLength);
 
                                 if (execArg.Length > 1)
                                 {
@@ -344,11 +344,9 @@ namespace NtleaGUI
             foreach (Process process in processes)
             {
                 IntPtr i = process.MainWindowHandle;
-                if ((int)i != 0)
+                if (i != IntPtr.Zero)
                 {
-                    int wParam = 0;
-                    int lParam = 0;
-                    SendMessage(i, App.WM_CONFIG_UPDATE, wParam, lParam);
+                    SendMessage(i, App.WM_CONFIG_UPDATE, 0, 0);
                 }
             }
         }

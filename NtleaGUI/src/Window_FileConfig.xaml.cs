@@ -16,7 +16,7 @@ namespace NtleaGUI
         private int _WinType;
         private static CultureInfo[] CultureInfoList;
         private static TimeZoneInfo[] TimeZoneList;
-        private DispatcherTimer getIconThread = new DispatcherTimer();
+        private DispatcherTimer getIconTimer = new DispatcherTimer();
         private NtleaManager.PeManager _AppManager;
         private string _AppPath;
         private string _CMD;
@@ -53,16 +53,16 @@ namespace NtleaGUI
                     // The program part of the open command ends at the matching closing quote when
                     // it starts with one, or else at the first space. For example, "C:\a b\x.exe"
                     // "%1" gives the filename C:\a b\x.exe and the args "%1".
-                    string str3 = " ";
+                    string markString = " ";
                     if (defaultOpenCommand.Substring(0, 1) == "\"")
                     {
-                        str3 = "\"";
+                        markString = "\"";
                     }
                     else if (defaultOpenCommand.Substring(0, 1) == "'")
                     {
-                        str3 = "'";
+                        markString = "'";
                     }
-                    int startIndex = defaultOpenCommand.IndexOf(str3, 1);
+                    int startIndex = defaultOpenCommand.IndexOf(markString, 1);
                     // With no closing delimiter, the whole command is the program and args ends up
                     // empty.
                     if (startIndex < 0)
@@ -118,18 +118,17 @@ namespace NtleaGUI
             // combo must have a selection before OK is pressed.
             CultureInfo info = new CultureInfo(CultureInfoList[this.LangComboBox.SelectedIndex].LCID);
             Encoding encoding = Encoding.GetEncoding(info.TextInfo.ANSICodePage);
-            string s = this._AppPath;
-            byte[] bytes = Encoding.Unicode.GetBytes(s);
+            byte[] bytes = Encoding.Unicode.GetBytes(this._AppPath);
             // The path is round-tripped through the language's ANSI code page; characters that
             // code page cannot hold come back as '?', so a '?' in the result means the target
             // program could not see its own path under that language.
-            byte[] buffer2 = Encoding.Convert(Encoding.Unicode, encoding, bytes);
-            string str2 = encoding.GetString(buffer2);
+            byte[] ansiBytes = Encoding.Convert(Encoding.Unicode, encoding, bytes);
+            string convertedPath = encoding.GetString(ansiBytes);
             // Any '?' refuses the whole operation, including one already present in the original
             // path, and nothing is saved or run.
-            if (str2.IndexOf("?") > -1)
+            if (convertedPath.IndexOf("?") > -1)
             {
-                MessageBox.Show(string.Format(App.Lang_Info_FilePathLanguageError, info.DisplayName, s, str2), "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                MessageBox.Show(string.Format(App.Lang_Info_FilePathLanguageError, info.DisplayName, this._AppPath, convertedPath), "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
             }
             else
             {
@@ -187,7 +186,7 @@ namespace NtleaGUI
         /// checked below in that fixed order, then the rest by display-name length, and on equal
         /// length by ordinal-culture string compare.
         /// </summary>
-        private static int CompareDinosByLength(CultureInfo x, CultureInfo y)
+        private static int CompareCultureInfo(CultureInfo x, CultureInfo y)
         {
             if (x == null)
             {
@@ -290,7 +289,7 @@ namespace NtleaGUI
         /// </summary>
         private void getIcon(object send, EventArgs e)
         {
-            getIconThread.Interval = new TimeSpan(5, 0, 0);
+            getIconTimer.Interval = new TimeSpan(5, 0, 0);
             // Icon extraction failures leave the image empty instead of stopping the window.
             if (System.IO.File.Exists(this._AppPath))
             {
@@ -305,7 +304,7 @@ namespace NtleaGUI
                 catch
                 { }
             }
-            getIconThread.Stop();
+            getIconTimer.Stop();
         }
 
         private void LangComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -452,11 +451,11 @@ namespace NtleaGUI
             binding.ElementName = "stackPanel";
             binding.Mode = BindingMode.Default;
             this.SetBinding(Window.HeightProperty, binding);
-            this.getIconThread.Tick += new EventHandler(this.getIcon);
+            this.getIconTimer.Tick += new EventHandler(this.getIcon);
             // A 50-tick interval (5 microseconds) makes the icon load on the next dispatcher pass,
             // after the window has been shown.
-            this.getIconThread.Interval = new TimeSpan(50L);
-            this.getIconThread.Start();
+            this.getIconTimer.Interval = new TimeSpan(50L);
+            this.getIconTimer.Start();
             this.FilePathTextBox.Text = this._AppPath;
             if (this._AppManager.Config.ChinesePathCompatibilityMode)
             {
@@ -512,10 +511,10 @@ namespace NtleaGUI
             }
             // LCID 0x411 is the fallback when the config has no LCID (-1 or lower) and no resource
             // language above zero is found in the file.
-            int lCID = 0x411;
+            int lcid = 0x411;
             if (this._AppManager.Config.LCID > -1)
             {
-                lCID = this._AppManager.Config.LCID;
+                lcid = this._AppManager.Config.LCID;
             }
             else
             {
@@ -523,19 +522,19 @@ namespace NtleaGUI
                 int resLang = info.GetResLang(this._AppPath);
                 if (resLang > 0)
                 {
-                    lCID = resLang;
+                    lcid = resLang;
                 }
             }
             // The list is sorted before the combo is filled, so combo indices match the array
             // indices that ButtonOK_Click and LangComboBox_SelectionChanged use.
             CultureInfoList = CultureInfo.GetCultures(CultureTypes.InstalledWin32Cultures);
-            Array.Sort<CultureInfo>(CultureInfoList, CompareDinosByLength);
+            Array.Sort<CultureInfo>(CultureInfoList, CompareCultureInfo);
             for (int k = 0; k < CultureInfoList.Length; k++)
             {
                 if (CultureInfoList[k].DisplayName != "")
                 {
                     this.LangComboBox.Items.Add(CultureInfoList[k].DisplayName);
-                    if (CultureInfoList[k].LCID == lCID)
+                    if (CultureInfoList[k].LCID == lcid)
                     {
                         // Setting SelectedIndex here raises SelectionChanged, which moves the time
                         // zone to the language's default zone; a stored zone found above is kept.
